@@ -11,7 +11,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
 using Components.UI.Controls;
-using Components.UI.Styles.Settings;
 using Components.UI.WindowedControls;
 using Framework.UI;
 using PrisaDex.TorralixGroupEditor.Network;
@@ -23,7 +22,7 @@ namespace PrisaDex.TorralixGroupEditor
 	public partial class MainWindow : Window
 	{
 		/// <summary>
-		/// Persistently stores contents of TorralixConfig.xml.
+		/// Persistently stores the contents of the TORRALIX config JSON file.
 		/// </summary>
 		private readonly TorralixConfig torralixConfig = new TorralixConfig();
 
@@ -56,7 +55,7 @@ namespace PrisaDex.TorralixGroupEditor
 			}
 			catch
 			{
-				// This error generally occurs when the TORRALIX Config XML on the users machine differs from here.
+				// This error generally occurs when the TORRALIX config or memo file on the users machine differs from here.
 				
 				// Forgo loading the persistent data
 			}
@@ -171,7 +170,7 @@ namespace PrisaDex.TorralixGroupEditor
 		}
 
 		/// <summary>
-		/// Populates the network dictionary with the data stored in the PluginConfig XML
+		/// Populates the network dictionary with the data stored in the PluginConfig JSON
 		/// </summary>
 		private void initializeRemoteDeviceConfig()
 		{
@@ -297,7 +296,7 @@ namespace PrisaDex.TorralixGroupEditor
 		}
 
 		/// <summary>
-		/// Populates the GUI with properties stored from the TORRALIXConfig.xml and MemoConfig.xml
+		/// Populates the GUI with properties stored in the TORRALIX config JSON and MemoConfig.xml
 		/// </summary>
 		private void initializeData()
 		{	
