@@ -656,7 +656,7 @@ namespace PrisaDex.TorralixGroupEditor
 				{
 					var torralixSourceIp = model.Ip;
 					commaDelimitedIpAddress += torralixSourceIp + ",";
-					network.Add(new XElement("memo", new XAttribute("ip", torralixSourceIp), new XAttribute("device_name", deviceName), new XAttribute("device_channel", deviceChannel), new XAttribute("device_type", deviceType)));
+					network.Add(new XElement("memo", new XAttribute("ip", torralixSourceIp), new XAttribute("device_name", deviceName), new XAttribute("device_channel", deviceChannel), new XAttribute("device_type", deviceType), new XAttribute("use_security", useSecurity)));
 				}
 			}
 
