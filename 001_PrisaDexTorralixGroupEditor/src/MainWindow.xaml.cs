@@ -572,7 +572,7 @@ namespace PrisaDex.TorralixGroupEditor
 			receive?.RemoveAll();
 			network?.RemoveAll();
 
-			// Adding values from the send list view into the memo XML and GroupsSend XML element's value.
+			// Adding values from the send list view into the memo XML and the GroupsSend config value.
 			string commaDelimitedOutputString = string.Empty;
 			for (int i = 0; i < this.torralixGroupManager.OutputList.Count; i++)
 			{
@@ -591,7 +591,7 @@ namespace PrisaDex.TorralixGroupEditor
 				output.Add(new XElement("memo", new XAttribute("group", model.Name), new XAttribute("text", memo)));
 			}
 
-			// Adding values from the receive list view into the memo XML and GroupsReceive XML element's value.
+			// Adding values from the receive list view into the memo XML and the GroupsRecv config value.
 			string commaDelimitedInputString = string.Empty;
 			for (int i = 0; i < this.torralixGroupManager.ReceiveList.Count; i++)
 			{
