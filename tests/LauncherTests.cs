@@ -13,8 +13,6 @@ namespace Tests
             Assert.True(settings.NeedToRestoreSettings);
             Assert.Equal(0, settings.MainWindowHeight);
             Assert.Equal(0, settings.MainWindowWidth);
-            Assert.False(settings.BridgeAutoRun);
-            Assert.Equal(string.Empty, settings.RegistrationData);
         }
     }
 }

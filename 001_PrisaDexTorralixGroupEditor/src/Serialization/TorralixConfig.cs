@@ -74,8 +74,9 @@ namespace PrisaDex.TorralixGroupEditor.Serialization
 		/// </summary>
 		private ObservableValue<T> bind<T>(string path, T fallback = default(T))
 		{
-			JToken token = this.root.SelectToken("torralix." + path);
-			string[] keys = ("torralix." + path).Split('.');
+			string fullPath = "torralix." + path;
+			JToken token = this.root.SelectToken(fullPath);
+			string[] keys = fullPath.Split('.');
 			var setting = new ObservableValue<T>(token == null || token.Type == JTokenType.Null ? fallback : token.ToObject<T>());
 
 			this.writers.Add(() =>
