@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -29,9 +31,9 @@ namespace Components.UI.Controls.Extensions
         public static readonly DependencyProperty SupportsEditModeProperty;
 
         /// <summary>
-        /// Controls are only ever added here, and each one appears once.
+        /// Each control appears once, held weakly so that a closed control can still be collected.
         /// </summary>
-        private static List<DependencyObject> RegisteredControls = new List<DependencyObject>();
+        private static List<WeakReference> RegisteredControls = new List<WeakReference>();
 
         static EditModeExtensions()
         {
@@ -83,7 +85,7 @@ namespace Components.UI.Controls.Extensions
 
                 foreach (var control in RegisteredControls)
                 {
-                    control?.SetValue(EditModeEnabledProperty, bIsInEditMode);
+                    (control.Target as DependencyObject)?.SetValue(EditModeEnabledProperty, bIsInEditMode);
                 }
             }
             else
@@ -120,7 +122,8 @@ namespace Components.UI.Controls.Extensions
         }
 
         /// <summary>
-        /// Every change on a Control raises EditModeChanged on that control.
+        /// Every change on a Control raises EditModeChanged on that control, and a change made
+        /// through a binding, style or SetValue updates the shared flag as the static setter does.
         /// </summary>
         private static void OnEditModeEnabledChanged(DependencyObject sender, DependencyPropertyChangedEventArgs args)
         {
@@ -134,7 +137,7 @@ namespace Components.UI.Controls.Extensions
                 }
                 else
                 {
-                    theControl.SetValue(EditModeEnabledProperty, args.NewValue);
+                    SetEditModeEnabled(theControl, (bool)args.NewValue);
                 }
 
 
@@ -157,15 +160,16 @@ namespace Components.UI.Controls.Extensions
 
         /// <summary>
         /// Returns true only on the first registration. A new control immediately receives the
-        /// current flag.
+        /// current flag. Controls that have been collected are dropped here.
         /// </summary>
         private static bool TryRegisterControl(Control control)
         {
             var result = false;
+            RegisteredControls.RemoveAll(registered => !registered.IsAlive);
 
-            if (control != null && !RegisteredControls.Contains(control))
+            if (control != null && !RegisteredControls.Any(registered => registered.Target == control))
             {
-                RegisteredControls.Add(control);
+                RegisteredControls.Add(new WeakReference(control));
 
                 control?.SetValue(EditModeEnabledProperty, bIsInEditMode);
                 result = true;

@@ -78,6 +78,7 @@ namespace Components.UI.Controls.TorralixSourceControl
             m_rootMenu.Header = _DEFAULT;
 
             m_blackMenuItem.IsChecked = true;
+            m_blackMenuItem.Click += (a, b) => { SelectedItem = null; };
 
             this.Items.Add(m_rootMenu);
 
@@ -97,7 +98,14 @@ namespace Components.UI.Controls.TorralixSourceControl
 
             foreach (var item in items)
             {
-                m_localItems.TryAdd(item, new SourceItemControl(item));
+                var itemControl = new SourceItemControl(item);
+                itemControl.Click += (a, b) =>
+                {
+                    SelectedItem = item;
+                    itemControl.IsChecked = true;
+                    m_localMenuItem.IsChecked = true;
+                };
+                m_localItems.TryAdd(item, itemControl);
             }
         }
 
@@ -128,6 +136,8 @@ namespace Components.UI.Controls.TorralixSourceControl
             {
                 control.m_blackMenuItem.IsChecked = true;
                 control.m_rootMenu.Header = control.m_blackMenuItem.Header;
+                // Rebuilt so that the entries checked for the old choice are cleared.
+                control.PopulateDevicesMenu(TorralixSourceController.GetCurrentSources);
                 return;
             }
 
@@ -173,18 +183,10 @@ namespace Components.UI.Controls.TorralixSourceControl
                     }
 
                     m_localMenuItem.Items.Add(item.Value);
-                    item.Value.Click += (a, b) =>
-                    {
-                        SelectedItem = item.Key;
-                        item.Value.IsChecked = true;
-                        m_localMenuItem.IsChecked = true;
-                    };
                 }
 
                 m_localMenuItem.IsChecked = localIsChecked;
             }
-
-            m_blackMenuItem.Click += (a, b) => { SelectedItem = null; };
 
             foreach (KeyValuePair<string, List<SourceItem>> sourceMenu in sources)
             {
@@ -194,9 +196,8 @@ namespace Components.UI.Controls.TorralixSourceControl
                 string[] splitItems = sourceMenu.Key.Split('/');
                 for (int i = 0; i < splitItems.Length; i++)
                 {
-                    // The key starts as the top segment. The check test compares only that
-                    // segment, so every level of a group whose top segment matches the selected
-                    // source's path is checked.
+                    // A level is checked when its path (segments 0..i) leads to the selected
+                    // source's path.
                     string key = splitItems[0];
                     MenuItem newMenu = new MenuItem()
                         {
@@ -207,7 +208,7 @@ namespace Components.UI.Controls.TorralixSourceControl
                         SourceItem theSourceItem = SelectedItem as SourceItem;
                         if (theSourceItem != null
                             && !string.IsNullOrEmpty(theSourceItem.Path)
-                            && key == theSourceItem.Path.Split('/')[0])
+                            && (theSourceItem.Path + "/").StartsWith(string.Join("/", splitItems, 0, i + 1) + "/"))
                         {
                             newMenu = new MenuItem()
                             {
@@ -223,10 +224,12 @@ namespace Components.UI.Controls.TorralixSourceControl
                         key = key + "/" + splitItems[j];
                     }
 
-                    currentMenu?.Items.Add(newMenu);
                     // GetOrAdd keeps the first item stored for a key, so deeper levels hang under
-                    // that item.
-                    currentMenu = m_menus.GetOrAdd(key, newMenu);
+                    // that item, and only a new item is added under its parent.
+                    MenuItem storedMenu = m_menus.GetOrAdd(key, newMenu);
+                    if (storedMenu == newMenu)
+                        currentMenu?.Items.Add(newMenu);
+                    currentMenu = storedMenu;
                 }
 
                 if (!m_menus.TryGetValue(sourceMenu.Key, out target))
@@ -234,7 +237,10 @@ namespace Components.UI.Controls.TorralixSourceControl
                     throw new Exception("Key was not present in the dictionary");
                 }
 
-                target.Items.Clear();
+                // Only the source entries are cleared, so subgroups already hung under this group
+                // stay when a nested key comes before its parent's.
+                foreach (var oldItemControl in target.Items.OfType<SourceItemControl>().ToList())
+                    target.Items.Remove(oldItemControl);
 
                 sourceMenu.Value.ToList().ForEach(x =>
                 {
