@@ -303,7 +303,16 @@ namespace PrisaDex.TorralixGroupEditor
 			// Memos must be loaded before the group lists, because memoLookup reads them while the
 			// groups are built.
 			this.initializeMemoData();
-			this.initializeRemoteDeviceConfig();
+			// A plugin config that does not parse loads no remote devices, and the rest still loads,
+			// so that a save does not write empty groups over the stored ones.
+			try
+			{
+				this.initializeRemoteDeviceConfig();
+			}
+			catch
+			{
+				// ignored
+			}
 
 			// Handling for receiving TORRALIX Sources via Groups
             if (string.IsNullOrEmpty(this.torralixConfig.GroupsRecv.Value))
@@ -879,7 +888,7 @@ namespace PrisaDex.TorralixGroupEditor
 
 		private void DiscoveryServerIPTextBox_GotMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
 		{
-			this.DiscoveryServerIPTextBoxHint.SelectAll();
+			this.DiscoveryServerIPTextBox.SelectAll();
 		}
 
 		private void SetTextBoxesHintTextStates()
