@@ -201,9 +201,12 @@ namespace Application_Network_WebCamHelp
             this.Loaded += OnLoaded;
 
             // Determine the Windows DPI scalar for sizing the main window
-            m_dpiScalar = GetDeviceCaps(
-                (IntPtr)Graphics.FromHwnd(new WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle).GetHdc(),
-                88) / 96F;
+            using (Graphics graphics = Graphics.FromHwnd(new WindowInteropHelper(System.Windows.Application.Current.MainWindow).Handle))
+            {
+                IntPtr hdc = graphics.GetHdc();
+                m_dpiScalar = GetDeviceCaps(hdc, 88) / 96F;
+                graphics.ReleaseHdc(hdc);
+            }
 
             WebBrowser.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(WebBrowserPreviewKeyEventHandler);
 
@@ -1213,7 +1216,8 @@ namespace Application_Network_WebCamHelp
 
             BrowserHandle = WebBrowser.Handle;
 
-            if (WebBrowser.CoreWebView2.Source.ToString().StartsWith("https://ndilauncher.host/TORRALIX Launcher/src/index_win.html"))
+            // The browser reports its address percent-encoded, so the space in the folder name reads as %20.
+            if (Uri.UnescapeDataString(WebBrowser.CoreWebView2.Source).StartsWith("https://ndilauncher.host/TORRALIX Launcher/src/index_win.html"))
             {
                 TorralixApp.WebcamHelpControlInstance = this;
             }
