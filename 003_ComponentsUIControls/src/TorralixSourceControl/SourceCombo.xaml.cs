@@ -196,9 +196,14 @@ namespace Components.UI.Controls.TorralixSourceControl
                 string[] splitItems = sourceMenu.Key.Split('/');
                 for (int i = 0; i < splitItems.Length; i++)
                 {
-                    // A level is checked when its path (segments 0..i) leads to the selected
-                    // source's path.
                     string key = splitItems[0];
+                    // Extends the key over segments 0..i, so i = 1 gives "A/B".
+                    for (int j = 1; j < i + 1; j++)
+                    {
+                        key = key + "/" + splitItems[j];
+                    }
+
+                    // A level is checked when its key leads to the selected source's path.
                     MenuItem newMenu = new MenuItem()
                         {
                             Header = splitItems[i]
@@ -208,7 +213,7 @@ namespace Components.UI.Controls.TorralixSourceControl
                         SourceItem theSourceItem = SelectedItem as SourceItem;
                         if (theSourceItem != null
                             && !string.IsNullOrEmpty(theSourceItem.Path)
-                            && (theSourceItem.Path + "/").StartsWith(string.Join("/", splitItems, 0, i + 1) + "/"))
+                            && (theSourceItem.Path + "/").StartsWith(key + "/"))
                         {
                             newMenu = new MenuItem()
                             {
@@ -216,12 +221,6 @@ namespace Components.UI.Controls.TorralixSourceControl
                                 IsChecked = true
                             };
                         }
-                    }
-
-                    // Extends the key over segments 0..i, so i = 1 gives "A/B".
-                    for (int j = 1; j < i + 1; j++)
-                    {
-                        key = key + "/" + splitItems[j];
                     }
 
                     // GetOrAdd keeps the first item stored for a key, so deeper levels hang under
