@@ -114,7 +114,7 @@ namespace Tests
         public void NicInfoFindsTheLoopbackInterfaceByItsAddress()
         {
             NetworkInterface loopback = NicInfo.GetInterfaceFromIp("127.0.0.1");
-            int index = NicInfo._NewtorkInterfaces.IndexOf(loopback);
+            int index = NicInfo._NetworkInterfaces.IndexOf(loopback);
 
             Assert.True(index >= 0);
             Assert.Equal("Any Network Interface", NicInfo._InterfaceNames[0]);

@@ -405,7 +405,7 @@ namespace PrisaDex.TorralixGroupEditor
 					// The combo's item 0 is the "Any Network Interface" option, so interface
 					// indices are shifted by one. Example: the third interface (index 2) is combo
 					// index 3.
-					var selectedIdx = NicInfo._NewtorkInterfaces.IndexOf(iface) + 1;
+					var selectedIdx = NicInfo._NetworkInterfaces.IndexOf(iface) + 1;
 					this.NICFilteringCheckBox.IsChecked = true;
 					this.NICFilteringComboBox.SelectedIndex = selectedIdx;
                 }
@@ -572,10 +572,10 @@ namespace PrisaDex.TorralixGroupEditor
 			}
 
 			// Ensure a fresh copy of the memo xml file is loaded in memory.
-			var recXml = XDocument.Load(Constants.MEMO_CONFIG_PATH);
-			var output = recXml.Element("torralix_group_memos")?.Element("output");
-			var receive = recXml.Element("torralix_group_memos")?.Element("receive");
-			var network = recXml.Element("torralix_group_memos")?.Element("network");
+			var memoXml = XDocument.Load(Constants.MEMO_CONFIG_PATH);
+			var output = memoXml.Element("torralix_group_memos")?.Element("output");
+			var receive = memoXml.Element("torralix_group_memos")?.Element("receive");
+			var network = memoXml.Element("torralix_group_memos")?.Element("network");
 
 			output?.RemoveAll();
 			receive?.RemoveAll();
@@ -669,7 +669,7 @@ namespace PrisaDex.TorralixGroupEditor
 				}
 			}
 
-			recXml.Save(Constants.MEMO_CONFIG_PATH);
+			memoXml.Save(Constants.MEMO_CONFIG_PATH);
 			
 			if (pluginConfigExists)
 			{
@@ -832,7 +832,7 @@ namespace PrisaDex.TorralixGroupEditor
 		public App theApp => Application.Current as App;
 
 		private bool _helpStarted = false;
-		private Process _wmicAppsWebHelpProcess = null;
+		private Process _webHelpProcess = null;
 
 		private void Header_grid_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
 
@@ -859,8 +859,8 @@ namespace PrisaDex.TorralixGroupEditor
 			// therefore means the user is enabling multicast, so the warning is shown only then.
 			if (multicastCheckbox.IsChecked.Value == false)
 			{
-				var ll = theApp.isVizProduct() ? "Selroto" : "ZennoNia";
-				var err = new Components.UI.WindowedControls.OkCancelDialog($"\rEnabling this option can have dire consequences unless the network has been carefully configured to support it properly.\n\nWe strongly urge you to consult with {ll} Professional Services to ensure good results if you intend to use Multicast Sending.\r", "WARNING");
+				var companyName = theApp.isVizProduct() ? "Selroto" : "ZennoNia";
+				var err = new Components.UI.WindowedControls.OkCancelDialog($"\rEnabling this option can have dire consequences unless the network has been carefully configured to support it properly.\n\nWe strongly urge you to consult with {companyName} Professional Services to ensure good results if you intend to use Multicast Sending.\r", "WARNING");
 				var result = DialogModel.OpenDialog(err, this);
 
 				if (result.DialogResult == true)
@@ -954,8 +954,8 @@ namespace PrisaDex.TorralixGroupEditor
 		{
 			String modulePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			// The launcher is looked for one folder above this assembly's directory.
-			String wmicPath = Path.Combine(Path.GetFullPath(Path.Combine(modulePath, @"..\")), "TORRALIX Launcher.exe");
-			LaunchWebHelp(wmicPath, "/AccessManagerLearnButton");
+			String launcherPath = Path.Combine(Path.GetFullPath(Path.Combine(modulePath, @"..\")), "TORRALIX Launcher.exe");
+			LaunchWebHelp(launcherPath, "/AccessManagerLearnButton");
 		}
 
 		public void LaunchWebHelp(string path, string jscmd)
@@ -964,14 +964,14 @@ namespace PrisaDex.TorralixGroupEditor
 			{
 				// Only one help process runs at a time. Clicks made while it is running are
 				// ignored until its Exited handler clears the field.
-				if (_wmicAppsWebHelpProcess == null)
+				if (_webHelpProcess == null)
 				{
-					_wmicAppsWebHelpProcess = ProcessLauncher(path, jscmd);
+					_webHelpProcess = ProcessLauncher(path, jscmd);
 
-					if (_wmicAppsWebHelpProcess != null)
+					if (_webHelpProcess != null)
 					{
 						_helpStarted = true;
-						_wmicAppsWebHelpProcess.Exited += helpExited;
+						_webHelpProcess.Exited += helpExited;
 					}
 				}
 			}
@@ -982,8 +982,8 @@ namespace PrisaDex.TorralixGroupEditor
 			if (_helpStarted == true)
 			{
 				_helpStarted = false;
-				_wmicAppsWebHelpProcess.Dispose();
-				_wmicAppsWebHelpProcess = null;
+				_webHelpProcess.Dispose();
+				_webHelpProcess = null;
 			}
 		}
 

@@ -15,29 +15,29 @@ namespace PrisaDex.TorralixGroupEditor.Network
 		/// The interfaces that are up and have an IPv4 address. Linux reports its loopback as Unknown
 		/// rather than Up, so loopback counts as up.
 		/// </summary>
-		public static readonly List<NetworkInterface> _NewtorkInterfaces = NetworkInterface.GetAllNetworkInterfaces()
+		public static readonly List<NetworkInterface> _NetworkInterfaces = NetworkInterface.GetAllNetworkInterfaces()
 			.Where(nic => (nic.OperationalStatus == OperationalStatus.Up || nic.NetworkInterfaceType == NetworkInterfaceType.Loopback)
 				&& ipV4Addresses(nic).Any())
 			.ToList();
 
 		/// <summary>
-		/// "Any Network Interface", then the names of _NewtorkInterfaces in the same order.
+		/// "Any Network Interface", then the names of _NetworkInterfaces in the same order.
 		/// </summary>
 		public static readonly List<string> _InterfaceNames = new[] { "Any Network Interface" }
-			.Concat(_NewtorkInterfaces.Select(nic => nic.Name))
+			.Concat(_NetworkInterfaces.Select(nic => nic.Name))
 			.ToList();
 
 		/// <summary>
-		/// The interface of _NewtorkInterfaces that holds ip, or null.
+		/// The interface of _NetworkInterfaces that holds ip, or null.
 		/// </summary>
 		public static NetworkInterface GetInterfaceFromIp(string ip)
 		{
-			return _NewtorkInterfaces.FirstOrDefault(nic => ipV4Addresses(nic).Any(address => address.ToString() == ip));
+			return _NetworkInterfaces.FirstOrDefault(nic => ipV4Addresses(nic).Any(address => address.ToString() == ip));
 		}
 
 		public static IPAddress GetIpV4Address(string name)
 		{
-			return ipV4Addresses(_NewtorkInterfaces.First(nic => nic.Name == name)).First();
+			return ipV4Addresses(_NetworkInterfaces.First(nic => nic.Name == name)).First();
 		}
 
 		private static IEnumerable<IPAddress> ipV4Addresses(NetworkInterface nic)
