@@ -998,7 +998,6 @@ namespace PrisaDex.TorralixGroupEditor
 			info.CreateNoWindow = true;
 			info.WorkingDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			info.Arguments = args;
-			((ProcessStartInfo)info).UseShellExecute = false;
 
 			Process process = new Process();
 			process.StartInfo = info;
@@ -1037,7 +1036,7 @@ namespace PrisaDex.TorralixGroupEditor
         private void ProxyNameTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
 			var tb = sender as TextBox;
-			this.torralixConfig.Proxy.Value = tb.Text.ToString();
+			this.torralixConfig.Proxy.Value = tb.Text;
         }
 
         private void NICFilteringCheckBox_Unchecked(object sender, RoutedEventArgs e)
