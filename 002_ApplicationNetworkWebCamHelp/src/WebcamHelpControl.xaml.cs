@@ -43,7 +43,7 @@ namespace Application_Network_WebCamHelp
         readonly float m_dpiScalar;
         readonly Window m_mainWindow;
 
-        string m_rootCongigFolder = Environment.GetEnvironmentVariable("AllUsersProfile");
+        string m_rootConfigFolder = Environment.GetEnvironmentVariable("AllUsersProfile");
         string m_configFilePath = Environment.GetEnvironmentVariable("AllUsersProfile") + @"\TORRALIX\torralix-config.v1.json";
 
         const int PROCESS_DELAY = 5000;
@@ -196,7 +196,7 @@ namespace Application_Network_WebCamHelp
             // they come after InitializeComponent.
             InitializeComponent();
 
-            m_mainWindow = System.Windows.Application.Current.MainWindow as Window;
+            m_mainWindow = System.Windows.Application.Current.MainWindow;
             m_mainWindow.Closing += OnClosing;
             this.Loaded += OnLoaded;
 
@@ -374,7 +374,7 @@ namespace Application_Network_WebCamHelp
                 // but instead multiplies that by the Windows DPI scaling factor
                 try
                 {
-                    IntPtr windowsHandle = (new WindowInteropHelper(m_mainWindow as Window)).Handle;
+                    IntPtr windowsHandle = (new WindowInteropHelper(m_mainWindow)).Handle;
 
                     if (windowsHandle != IntPtr.Zero)
                     {
@@ -391,19 +391,19 @@ namespace Application_Network_WebCamHelp
                             double screenWidth = monitorInfo.Monitor.Right / m_dpiScalar;
                             double screenHeight = monitorInfo.Monitor.Bottom / m_dpiScalar;
 
-                            double widthBy70PercentScreen = screenHeight * 0.7;
-                            double heightBy70PercentScreen = screenWidth * 0.7;
+                            double heightBy70PercentScreen = screenHeight * 0.7;
+                            double widthBy70PercentScreen = screenWidth * 0.7;
                             double HW_RATIO = 16.0 / 9.0;
 
-                            if (widthBy70PercentScreen * HW_RATIO <= heightBy70PercentScreen)
+                            if (heightBy70PercentScreen * HW_RATIO <= widthBy70PercentScreen)
                             {
-                                m_mainWindow.Height = widthBy70PercentScreen;
-                                m_mainWindow.Width = widthBy70PercentScreen * HW_RATIO;
+                                m_mainWindow.Height = heightBy70PercentScreen;
+                                m_mainWindow.Width = heightBy70PercentScreen * HW_RATIO;
                             }
-                            else if (heightBy70PercentScreen / HW_RATIO <= widthBy70PercentScreen)
+                            else if (widthBy70PercentScreen / HW_RATIO <= heightBy70PercentScreen)
                             {
-                                m_mainWindow.Height = heightBy70PercentScreen / HW_RATIO;
-                                m_mainWindow.Width = heightBy70PercentScreen;
+                                m_mainWindow.Height = widthBy70PercentScreen / HW_RATIO;
+                                m_mainWindow.Width = widthBy70PercentScreen;
                             }
 
                             m_mainWindow.Top = screenHeight / 2 - m_mainWindow.Height / 2;
@@ -807,7 +807,7 @@ namespace Application_Network_WebCamHelp
         /// Returns the minuend items that do not appear in the subtrahend, by exact, case-sensitive
         /// match. Duplicates in the minuend survive.
         /// </summary>
-        private List<string> SubstactList(List<string> minuend, List<string> subtrahend)
+        private List<string> SubtractList(List<string> minuend, List<string> subtrahend)
         {
             return minuend.Where(minuendElem => !subtrahend.Any(subtrahendElem => (subtrahendElem == minuendElem))).ToList();
         }
@@ -875,12 +875,12 @@ namespace Application_Network_WebCamHelp
 
             // These are the groups that were in send but are not in the new list. Only they leave
             // recv, so recv groups that were never in send stay.
-            List<string> diff = SubstactList(groupsSet, names2Set);
+            List<string> diff = SubtractList(groupsSet, names2Set);
 
             recvGroupName = ReadGroupNamesFromJSONConfig(false);
             List<string> existRecvGroups = ParseReceiveSendGroupNames(recvGroupName);
 
-            List<string> recvDiff = SubstactList(existRecvGroups, diff);
+            List<string> recvDiff = SubtractList(existRecvGroups, diff);
 
             // The HashSet removes duplicates but its order is not the input order, so recv may be
             // rewritten in a different order.
@@ -1165,13 +1165,13 @@ namespace Application_Network_WebCamHelp
         /// </summary>
         private void CreateConfigFileIfNeeded()
         {
-            bool dirExist = Directory.Exists(m_rootCongigFolder);
+            bool dirExist = Directory.Exists(m_rootConfigFolder);
             if (!dirExist)
-                Directory.CreateDirectory(m_rootCongigFolder);
+                Directory.CreateDirectory(m_rootConfigFolder);
             if(dirExist)
-                dirExist = Directory.Exists(m_rootCongigFolder + @"\TORRALIX");
+                dirExist = Directory.Exists(m_rootConfigFolder + @"\TORRALIX");
             if (!dirExist)
-                Directory.CreateDirectory(m_rootCongigFolder + @"\TORRALIX");
+                Directory.CreateDirectory(m_rootConfigFolder + @"\TORRALIX");
 
             if (!dirExist || !File.Exists(m_configFilePath))
             {
