@@ -129,19 +129,11 @@ namespace Components.UI.Controls.Extensions
         {
             if (sender is Control)
             {
-                Control x = sender as Control;
                 Control theControl = sender as Control;
 
-                if (!(sender is Control))
-                {
-                }
-                else
-                {
-                    SetEditModeEnabled(theControl, (bool)args.NewValue);
-                }
+                SetEditModeEnabled(theControl, (bool)args.NewValue);
 
-
-                x?.RaiseEvent(new RoutedEventArgs(EditModeChangedEvent));
+                theControl?.RaiseEvent(new RoutedEventArgs(EditModeChangedEvent));
             }
         }
 
